@@ -67,13 +67,13 @@ namespace NorneNex
                 });
 
 
-            using (var re = new SpacePlanning(false, false, false, false, "Run"))
+            using (var spacePlanning = new SpacePlanning(false, false, false, false, "Run"))
             {
                 //Turn Off CERES
-                re.HideApplication();
+                spacePlanning.HideApplication();
                 // With null, no database is named here. Everything that follows depends on this
                 // selection having worked.
-                re.SelectDatabase(null);
+                spacePlanning.SelectDatabase(null);
                 var dt = new DataTable();
                 try
                 {
@@ -90,7 +90,7 @@ namespace NorneNex
                 }
 
                 //Turn Off CERES
-                re.HideApplication();
+                spacePlanning.HideApplication();
 
                 //check rows to output if blank
                 if (dt != null && dt.Rows.Count > 0)
@@ -107,22 +107,22 @@ namespace NorneNex
                         int PdfOpenSuccessPlanoId = int.Parse(dr.ItemArray[0].ToString());
                         try
                         {
-                            re.OpenPlanogramFromDatabase(PdfOpenSuccessPlanoId);
+                            spacePlanning.OpenPlanogramFromDatabase(PdfOpenSuccessPlanoId);
                         }
                         catch (Exception ex)
                         {
                             File.AppendAllLines(LogFilePath, new[] { "Error opening planogram " + PdfOpenSuccessPlanoId.ToString() + " from the database: " + ex.ToString() });
                             // The project is closed before skipping, so the next row starts with
                             // nothing open.
-                            re.CloseProjectFile();
+                            spacePlanning.CloseProjectFile();
                             continue;
                         }
 
                         //Turn Off CERES
-                        re.HideApplication();
+                        spacePlanning.HideApplication();
 
                         //store layout
-                        string PdfPrintLayoutPath = re.ActivePlanogram.LayoutFileName;
+                        string PdfPrintLayoutPath = spacePlanning.ActivePlanogram.LayoutFileName;
                         if (!string.IsNullOrWhiteSpace(PdfPrintLayoutPath))
                         {
                             //check layout path and file validity
@@ -137,7 +137,7 @@ namespace NorneNex
                             else
                             {
                                 //get plano name for pdf name
-                                string PdfPlanoName = re.ActivePlanogram.Name;
+                                string PdfPlanoName = spacePlanning.ActivePlanogram.Name;
 
                                 //set pdf path
                                 string PdfPlanoPath = PdfDirectory + @"\" + PdfPlanoName + ".pdf";
@@ -152,7 +152,7 @@ namespace NorneNex
                                 //print plano to pdf folder using layout
                                 try
                                 {
-                                    re.PrintUsingLayout(PdfPrintLayoutPath, SpaceSelection.Complete, "JDA PDF Writer", PdfPlanoPath);
+                                    spacePlanning.PrintUsingLayout(PdfPrintLayoutPath, SpaceSelection.Complete, "JDA PDF Writer", PdfPlanoPath);
                                     // The ID is added only after PrintUsingLayout returns, so a
                                     // failed print stays out of the success list.
                                     PdfPlanoNumberListForLog = PdfPlanoNumberListForLog + PdfOpenSuccessPlanoId.ToString() + @",";
@@ -171,7 +171,7 @@ namespace NorneNex
                         PdfPlanoNumberLog = PdfPlanoNumberLog + PdfOpenSuccessPlanoId.ToString() + @",";
 
                         //close plano
-                        re.CloseProjectFile();
+                        spacePlanning.CloseProjectFile();
                     }
                     // The success list is written only if at least one print worked. The processed
                     // file below gets every ID that opened, whether or not its PDF was made.
